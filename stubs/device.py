@@ -15,20 +15,18 @@ HEADER_SIZE = 32
 # The searcher drops packets under 150 bytes, 28 of them its IP and UDP headers.
 MIN_REPLY_SIZE = 122
 
-DEVICES = [
-    {"settings": {"HostName": "device-a", "ModelName": "STANDIN-A", "FocusType": "Fixed",
-                  "IPAddress": "198.51.100.10", "ROMVersion": "1.2.0", "SerialNo": 2100000001,
-                  "NextPhase": "0", "TCPPort": 9004, "MACAddress": "02:00:00:00:00:0a",
-                  "SubnetMask": "255.255.255.0", "DefaultGateWay": "198.51.100.254",
-                  "HTTPPort": 80, "ResponseVersion": 2},
-     "user": "admin", "password": "secret-a"},
-    {"settings": {"HostName": "device-b", "ModelName": "STANDIN-B", "FocusType": "Auto",
-                  "IPAddress": "198.51.100.11", "ROMVersion": "1.3.1", "SerialNo": 2100000002,
-                  "NextPhase": "0", "TCPPort": 9004, "MACAddress": "02:00:00:00:00:0b",
-                  "SubnetMask": "255.255.255.0", "DefaultGateWay": "198.51.100.254",
-                  "HTTPPort": 80, "ResponseVersion": 2},
-     "user": "admin", "password": "secret-b"},
-]
+
+def device(letter, focus_type, ip_address, rom_version, serial_no):
+    settings = {"HostName": "device-" + letter, "ModelName": "STANDIN-" + letter.upper(),
+                "FocusType": focus_type, "IPAddress": ip_address, "ROMVersion": rom_version,
+                "SerialNo": serial_no, "NextPhase": "0", "TCPPort": 9004,
+                "MACAddress": "02:00:00:00:00:0" + letter, "SubnetMask": "255.255.255.0",
+                "DefaultGateWay": "198.51.100.254", "HTTPPort": 80, "ResponseVersion": 2}
+    return {"settings": settings, "user": "admin", "password": "secret-" + letter}
+
+
+DEVICES = [device("a", "Fixed", "198.51.100.10", "1.2.0", 2100000001),
+           device("b", "Auto", "198.51.100.11", "1.3.1", 2100000002)]
 
 
 def packet(header, body):
@@ -65,7 +63,8 @@ def main():
         if header == "OPTO DEVICE SEARCH":
             replies = [packet("OPTO DEVICE", d["settings"]) for d in DEVICES]
         elif header == "OPTO DEVICE SET ADDRESS":
-            replies = [r for r in [set_address(request)] if r]
+            reply = set_address(request)
+            replies = [reply] if reply else []
         else:
             replies = []
         for reply in replies:
