@@ -105,6 +105,7 @@ namespace CylaLio
             const int port = 9041;
 
             dataTable = NewDataTable();
+            this.stopFlag = false;
 
             // 探索要求に付加する識別文字列
             byte[] offerBuffer = new byte[100];
@@ -176,7 +177,7 @@ namespace CylaLio
                                 Console.WriteLine("IPAddr: " + addr.Address.ToString());
 
                                 // ソケット生成
-                                Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+                                using Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                                 // TCP->UDPへ
                                 _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, (int)1);
                                 _socket1.ReceiveTimeout = 200;
@@ -188,7 +189,7 @@ namespace CylaLio
                                 int answerBufferSize = BUFFER_SIZE_ANSWER;
 
                                 // 受信部(タイマなしパターン)
-                                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Udp);
+                                using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Udp);
                                 socket.EnableBroadcast = true;
                                 socket.ReceiveTimeout = 2000;    // 応答受信待ち時間(mS)
                                 IPEndPoint bindEP = new IPEndPoint(addr.Address, 9042);
@@ -420,7 +421,7 @@ namespace CylaLio
                             if (addr.Address.AddressFamily == AddressFamily.InterNetwork && String.Compare(addr.Address.ToString(), localIp) == 0)
                             {
                                 // ソケット生成
-                                Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+                                using Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                                 // TCP->UDPへ
                                 _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, (int)1);
                                 _socket1.ReceiveTimeout = 200;
@@ -447,7 +448,7 @@ namespace CylaLio
                                 Array.Copy(sendByteArray, 0, byteArray, 32, sendByteArray.Length);
 
                                 // 受信部(タイマなしパターン)
-                                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Udp);
+                                using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.Udp);
                                 socket.EnableBroadcast = true;
                                 socket.ReceiveTimeout = 2000;    // 応答受信待ち時間(mS)
                                 IPEndPoint bindEP = new IPEndPoint(addr.Address, 9042);

@@ -75,8 +75,8 @@ namespace WelmeVan
         /// </summary>
         IntPtr     memReadHandle = IntPtr.Zero;
         /// <summary>
-        /// The Host mapping is always the one read here and the Client mapping the one written, so
-        /// the peer must use the opposite pairing.
+        /// CreateMemory reads the Host mapping and writes the Client one; OpenMemory, on the peer's
+        /// side, the opposite.
         /// </summary>
         IntPtr     memWriteHandle = IntPtr.Zero;
 
@@ -138,6 +138,7 @@ namespace WelmeVan
                                               0,
                                               smemSize,
                                               objectName + "Host");
+                int readLastError = Marshal.GetLastWin32Error();
 
                 // CreateFileMapping returns the existing mapping if the name is already taken, so
                 // calling this when the peer has already created it still succeeds.
@@ -147,12 +148,14 @@ namespace WelmeVan
                                               0,
                                               smemSize,
                                               objectName + "Client");
+                int writeLastError = Marshal.GetLastWin32Error();
 
                 // オブジェクト取得エラー
                 if(memReadHandle == IntPtr.Zero || memWriteHandle == IntPtr.Zero)
                 {
                     // The error code is read but not kept; only false reaches the caller.
                     Marshal.GetLastWin32Error();
+                    DeleteMemory();
                     return false;
                 }
 
@@ -161,16 +164,15 @@ namespace WelmeVan
                 // A byte count of zero maps the whole section.
                 if (memReadPointer == IntPtr.Zero)
                 {
+                    DeleteMemory();
                     return false;
                 }
 
                 // 新規に作られた共有メモリかどうか
-                if (Marshal.GetLastWin32Error() != ERROR_ALREADY_EXISTS)
+                if (readLastError != ERROR_ALREADY_EXISTS)
                 {
                     // Zeroing is done only when this call created the section, so data the peer
-                    // has already written is kept. GetLastWin32Error here is the value set by the
-                    // most recent P/Invoke marked SetLastError, which is MapViewOfFile, not
-                    // CreateFileMapping.
+                    // has already written is kept.
                     ZeroMemory(memReadPointer, smemSize);
                 }
 
@@ -178,14 +180,14 @@ namespace WelmeVan
                 memWritePointer = MapViewOfFile(memWriteHandle, FILE_MAP_ALL_ACCESS, 0, 0, 0);
                 if (memWritePointer == IntPtr.Zero)
                 {
+                    DeleteMemory();
                     return false;
                 }
 
                 // 新規に作られた共有メモリかどうか
-                if (Marshal.GetLastWin32Error() != ERROR_ALREADY_EXISTS)
+                if (writeLastError != ERROR_ALREADY_EXISTS)
                 {
-                    // Same check for the write side; it also depends on the last error code from
-                    // the most recent marked call.
+                    // Same check for the write side.
                     ZeroMemory(memWritePointer, smemSize);
                 }
 
@@ -214,12 +216,13 @@ namespace WelmeVan
             try
             {
                 // 共有メモリを開く
-                memReadHandle = OpenFileMapping(FILE_MAP_ALL_ACCESS, false, objectName + "Host");
-                memWriteHandle = OpenFileMapping(FILE_MAP_ALL_ACCESS, false, objectName + "Client");
+                memReadHandle = OpenFileMapping(FILE_MAP_ALL_ACCESS, false, objectName + "Client");
+                memWriteHandle = OpenFileMapping(FILE_MAP_ALL_ACCESS, false, objectName + "Host");
 
                 if (memReadHandle == IntPtr.Zero || memWriteHandle == IntPtr.Zero)
                 {
                     Marshal.GetLastWin32Error();
+                    DeleteMemory();
                     return false;
                 }
 
@@ -231,6 +234,7 @@ namespace WelmeVan
 
                 if (memReadPointer == IntPtr.Zero || memWritePointer == IntPtr.Zero)
                 {
+                    DeleteMemory();
                     return false;
                 }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -59,6 +60,10 @@ namespace CylaLio.Tests
             DataRow b = Find(searcher.Search(), MacB);
             Assert.Equal("198.51.100.31", b["IPAddress"]);
             Assert.Equal("renamed-b", b["HostName"]);
+
+            // Each SetAddress closed its send and raw receive sockets, answered or not.
+            Assert.Single(File.ReadAllLines("/proc/net/raw"));
+            Assert.Single(File.ReadAllLines("/proc/net/udp"));
         }
 
         [NetnsFact]

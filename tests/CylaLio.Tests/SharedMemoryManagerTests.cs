@@ -83,10 +83,10 @@ namespace CylaLio.Tests
             var joiner = new SharedMemoryManager(name + "Mutex", Size);
             Assert.True(joiner.CreateMemory(name));
             Assert.True(opener.OpenMemory(name));
-            Assert.Equal("kept", Encoding.UTF8.GetString(PeerExchange(name + "Client", null)).TrimEnd('\0'));
+            Assert.Equal("kept", opener.ReadMemory());
 
             opener.WriteMemory("hello");
-            Assert.Equal("hello", Encoding.UTF8.GetString(PeerExchange(name + "Client", null)).TrimEnd('\0'));
+            Assert.Equal("hello", creator.ReadMemory());
 
             opener.DeleteMemory();
             joiner.DeleteMemory();
