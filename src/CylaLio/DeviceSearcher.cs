@@ -179,7 +179,7 @@ namespace CylaLio
                                 // ソケット生成
                                 using Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                                 // TCP->UDPへ
-                                _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, (int)1);
+                                _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
                                 _socket1.ReceiveTimeout = 200;
                                 // 自分のIPPortを指定してあげる
                                 IPEndPoint localEp = new IPEndPoint(addr.Address, 0);
@@ -423,7 +423,7 @@ namespace CylaLio
                                 // ソケット生成
                                 using Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                                 // TCP->UDPへ
-                                _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, (int)1);
+                                _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
                                 _socket1.ReceiveTimeout = 200;
                                 // 自分のIPPortを指定してあげる
                                 IPEndPoint localEp = new IPEndPoint(addr.Address, 0);

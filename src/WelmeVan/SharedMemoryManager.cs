@@ -295,7 +295,7 @@ namespace WelmeVan
 
             // メモリ内容をゼロクリア
             // ※ 実行がキャンセルされた場合に情報を残さないようにするのが目的
-            ZeroMemory(memWritePointer, (uint)smemSize);
+            ZeroMemory(memWritePointer, smemSize);
 
             // 送信用メモリ内容をコピー
             Marshal.Copy(buf, 0, memWritePointer, (int)Math.Min((uint)buf.Length, smemSize));
@@ -319,7 +319,7 @@ namespace WelmeVan
             // 受信メモリ内容をゼロクリア
             // ※ 終了していたのに取得したデータが残っていた時にデータが残らないようにするのが目的
             //   （Java 側はこちらのメモリをポーリングしているため放置すると次回起動時に残りを取得しようとして不正なデータが取れてしまう可能性がある）
-            ZeroMemory(memReadPointer, (uint)smemSize);
+            ZeroMemory(memReadPointer, smemSize);
 
             // Released before decoding, so the lock is held only while copying and zeroing.
             mutex.ReleaseMutex();
