@@ -151,13 +151,9 @@ namespace CylaLio
                 {
                     try
                     {
-                        int retryFlag = 0;
                         // IPアドレスの取得
                         System.Net.NetworkInformation.IPInterfaceProperties props =
                             network.GetIPProperties();
-                        // ゲートウェーアドレスの取得
-                        System.Net.NetworkInformation.GatewayIPAddressInformationCollection gatewayAddresses = 
-                            props.GatewayAddresses;
 
                         // IPアドレス単位でパケット送信
                         foreach (System.Net.NetworkInformation.UnicastIPAddressInformation addr in props.UnicastAddresses)
@@ -212,7 +208,6 @@ namespace CylaLio
                                 {
                                     int size = 0;
                                     byte[] answerBuffer;
-                                    byte[] hostIP = new byte[11];
                                     answerBuffer = new byte[answerBufferSize];
 
                                     lock (lockObj)
@@ -359,7 +354,6 @@ namespace CylaLio
                                 socket.Close();
                                 _socket1.Close();
                             }
-                            retryFlag++;
                         }
                     }
                     catch (Exception ex)
@@ -472,7 +466,6 @@ namespace CylaLio
                                     int size = 0;
                                     // 応答を受け取るバッファ
                                     byte[] answerBuffer;
-                                    byte[] hostIP = new byte[11];
                                     // 応答バッファ設定
                                     answerBuffer = new byte[answerBufferSize];
 
