@@ -173,13 +173,13 @@ namespace CylaLio
                                 Console.WriteLine("IPAddr: " + addr.Address.ToString());
 
                                 // ソケット生成
-                                using Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+                                using Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                                 // TCP->UDPへ
-                                _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                                _socket1.ReceiveTimeout = 200;
+                                sendSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+                                sendSocket.ReceiveTimeout = 200;
                                 // 自分のIPPortを指定してあげる
                                 IPEndPoint localEp = new IPEndPoint(addr.Address, 0);
-                                _socket1.Bind(localEp);
+                                sendSocket.Bind(localEp);
 
                                 // 応答のバッファサイズを網羅的にとっておく
                                 int answerBufferSize = BUFFER_SIZE_ANSWER;
@@ -199,7 +199,7 @@ namespace CylaLio
                                 socket.IOControl(IOControlCode.ReceiveAll, inValue, outValue);
 
                                 // 起動済み端末の探索要求を送信
-                                _socket1.SendTo(offerBuffer, remoteEp);
+                                sendSocket.SendTo(offerBuffer, remoteEp);
 
                                 DateTime startTime = DateTime.Now;
 
@@ -352,7 +352,7 @@ namespace CylaLio
                                     }
                                 }
                                 socket.Close();
-                                _socket1.Close();
+                                sendSocket.Close();
                             }
                         }
                     }
@@ -415,13 +415,13 @@ namespace CylaLio
                             if (addr.Address.AddressFamily == AddressFamily.InterNetwork && String.Compare(addr.Address.ToString(), localIp) == 0)
                             {
                                 // ソケット生成
-                                using Socket _socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
+                                using Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
                                 // TCP->UDPへ
-                                _socket1.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                                _socket1.ReceiveTimeout = 200;
+                                sendSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+                                sendSocket.ReceiveTimeout = 200;
                                 // 自分のIPPortを指定してあげる
                                 IPEndPoint localEp = new IPEndPoint(addr.Address, 0);
-                                _socket1.Bind(localEp);
+                                sendSocket.Bind(localEp);
 
                                 string userIDPass = userID + ":" + password;
                                 string userIDPassBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(userIDPass));
@@ -456,7 +456,7 @@ namespace CylaLio
                                 socket.IOControl(IOControlCode.ReceiveAll, inValue, outValue);
 
                                 // 送信処理
-                                _socket1.SendTo(byteArray, sendByteArray.Length + 32, SocketFlags.None, targetEp);
+                                sendSocket.SendTo(byteArray, sendByteArray.Length + 32, SocketFlags.None, targetEp);
 
                                 DateTime startTime = DateTime.Now;
                                 // 受信ループ
@@ -579,12 +579,12 @@ namespace CylaLio
             if (addressBytes.Length != subnetMaskBytes.Length)
                 throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            byte[] broadcastAddress = new byte[addressBytes.Length];
-            for (int i = 0; i < broadcastAddress.Length; i++)
+            byte[] networkAddress = new byte[addressBytes.Length];
+            for (int i = 0; i < networkAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(addressBytes[i] & (subnetMaskBytes[i]));
+                networkAddress[i] = (byte)(addressBytes[i] & (subnetMaskBytes[i]));
             }
-            return new IPAddress(broadcastAddress);
+            return new IPAddress(networkAddress);
         }
     }
 }
