@@ -24,10 +24,7 @@ namespace WelmeVan
                                         SECTION_MAP_EXECUTE |
                                         SECTION_EXTEND_SIZE);
 
-        /// <summary>
-        /// Equals SECTION_ALL_ACCESS (0xF0000 | 0x1F = 0xF001F).
-        /// </summary>
-        const uint FILE_MAP_ALL_ACCESS = 0x000f001f;
+        const uint FILE_MAP_ALL_ACCESS = SECTION_ALL_ACCESS;
 
         // ページの種別
         const uint PAGE_READWRITE = 0x00000004;
@@ -291,7 +288,7 @@ namespace WelmeVan
             byte[] buf  = Encoding.UTF8.GetBytes(strText);
 
             // 排他オーナーになる
-            mutex.WaitOne(-1, true);
+            mutex.WaitOne(Timeout.Infinite, true);
 
             // メモリ内容をゼロクリア
             // ※ 実行がキャンセルされた場合に情報を残さないようにするのが目的
@@ -310,7 +307,7 @@ namespace WelmeVan
         public string ReadMemory()
         {
             // 排他オーナーになる
-            mutex.WaitOne(-1, true);
+            mutex.WaitOne(Timeout.Infinite, true);
 
             // 共有メモリからデータ取得
             // ※ 取得データ中にnull文字列が残っているとその後の文字列連結処理でおかしくなるのでここでnull文字を取り除いておく
